@@ -11,7 +11,7 @@ namespace Utilities
         private SqlCommand objCmd;
         private SqlDataReader objDataReader;
         private DataSet ds;
-        private string SqlConnectString = "server=db-server.example;Database=docstore;User id=YOUR_DB_USER;Password=YOUR_DB_PASSWORD";
+        private string SqlConnectString = Environment.GetEnvironmentVariable("SqlConnectString") ?? "server=db-server.example;Database=docstore;User id=YOUR_DB_USER;Password=YOUR_DB_PASSWORD";
 
         public DBConnect()
         {  // constructor
