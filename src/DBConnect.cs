@@ -11,6 +11,7 @@ namespace Utilities
         private SqlCommand objCmd;
         private SqlDataReader objDataReader;
         private DataSet ds;
+        private SqlDataAdapter objDataAdapter;
         private string SqlConnectString = Environment.GetEnvironmentVariable("SqlConnectString") ?? "server=db-server.example;Database=docstore;User id=YOUR_DB_USER;Password=YOUR_DB_PASSWORD";
 
         public DBConnect()
@@ -24,7 +25,7 @@ namespace Utilities
 
         public DataSet GetDataSet(string SqlSelect)
         {         
-                SqlDataAdapter objDataAdapter = new SqlDataAdapter(SqlSelect,myConnectionSql);
+                objDataAdapter = new SqlDataAdapter(SqlSelect,myConnectionSql);
                 DataSet myDataSet = new DataSet();
                 objDataAdapter.Fill(myDataSet);
                 // Every GetDataSet overload stores its result here, so GetRows and GetField read
@@ -35,7 +36,7 @@ namespace Utilities
 
         public DataSet GetDataSet(string SqlSelect, out int theRecordCount)
         {
-            SqlDataAdapter objDataAdapter = new SqlDataAdapter(SqlSelect, myConnectionSql);
+            objDataAdapter = new SqlDataAdapter(SqlSelect, myConnectionSql);
             DataSet myDataSet = new DataSet();
             objDataAdapter.Fill(myDataSet);
             ds = myDataSet;
@@ -48,7 +49,7 @@ namespace Utilities
         public DataSet GetDataSet(string SqlSelect, out int theRecordCount,out string theErrorMessage)
         {
              try {
-                    SqlDataAdapter objDataAdapter = new SqlDataAdapter(SqlSelect, myConnectionSql);
+                    objDataAdapter = new SqlDataAdapter(SqlSelect, myConnectionSql);
                     DataSet myDataSet = new DataSet();
                     objDataAdapter.Fill(myDataSet);
                     ds = myDataSet;
@@ -112,7 +113,7 @@ namespace Utilities
         public DataSet GetDataSetUsingCmdObj(SqlCommand theCommand )
         {
                 theCommand.Connection = myConnectionSql;
-                SqlDataAdapter objDataAdapter = new SqlDataAdapter(theCommand);
+                objDataAdapter = new SqlDataAdapter(theCommand);
                 DataSet myDataSet = new DataSet();
                 objDataAdapter.Fill(myDataSet);
                 ds = myDataSet;
@@ -156,7 +157,8 @@ namespace Utilities
         public void  CommitDataSet(DataSet theDataSet)
         {
             
-            SqlDataAdapter da = new SqlDataAdapter();
+            SqlDataAdapter da = objDataAdapter;
+            new SqlCommandBuilder(da);
             da.Update(theDataSet);
 
         }

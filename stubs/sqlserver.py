@@ -1,5 +1,5 @@
 # Stand-in for SQL Server: a small TDS server on 127.0.0.1:1433 that runs each statement in one shared in-memory SQLite database.
-import socket, sqlite3, struct, threading
+import re, socket, sqlite3, struct, threading
 
 db = sqlite3.connect(":memory:", check_same_thread=False, isolation_level=None)
 lock = threading.Lock()
@@ -17,10 +17,15 @@ def value(t, v):
     return b"\0" if v is None else b"\x08" + struct.pack("<q" if t == 0x26 else "<d", v)
 
 def run(sql, params, t):
+    fmtonly, browse = "FMTONLY ON;" in sql, "NO_BROWSETABLE ON;" in sql
+    sql = re.sub(r" ?SET (FMTONLY|NO_BROWSETABLE) O(N|FF);", "", sql)
     try:
         with lock:
             cur = db.execute(sql, params)
             rows, desc, n = cur.fetchall(), cur.description, cur.rowcount
+            if browse:
+                table = re.search(r"from\s+\[?(\w+)", sql, re.I)[1]
+                keys = {r[0] for r in db.execute("select name from pragma_table_info(?) where pk", (table,))}
     except sqlite3.Error as e:
         body = struct.pack("<iBB", 50000, 1, 16) + usvar(str(e)) + bvar("stand-in") + bvar("") + struct.pack("<i", 1)
         return token(0xAA, body) + done(t, 2, 0, 0)
@@ -31,6 +36,11 @@ def run(sql, params, t):
     out = b"\x81" + struct.pack("<H", len(desc))
     for ty, d in zip(types, desc):
         out += b"\0\0\0\0\x05\0" + (bytes([ty, 8]) if ty != 0xE7 else b"\xe7\x40\x1f" + COLL) + bvar(d[0])
+    if browse:
+        out += token(0xA4, b"\x01" + usvar(table))
+        out += token(0xA5, b"".join(bytes([i + 1, 1, 8 if d[0] in keys else 0]) for i, d in enumerate(desc)))
+    if fmtonly:
+        rows = []
     for r in rows:
         out += b"\xd1" + b"".join(value(ty, v) for ty, v in zip(types, r))
     return out + done(t, 0x10, 0xC1, len(rows))

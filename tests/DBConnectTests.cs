@@ -1,4 +1,6 @@
+using System;
 using System.Data;
+using System.Linq;
 using System.Data.SqlClient;
 using Utilities;
 using Xunit;
@@ -90,5 +92,24 @@ public class DBConnectTests
         objCmd = new SqlCommand("select title from commands where id = @id");
         objCmd.Parameters.AddWithValue("@id", 3);
         Assert.Equal("doc3", objDB.ExecuteScalarFunction(objCmd));
+    }
+
+    [Fact]
+    public void CommitDataSetWritesChangesBack()
+    {
+        DBConnect objDB = NewTable("commits");
+        SqlCommand objCmd = new SqlCommand("select * from commits where pages > @pages");
+        objCmd.Parameters.AddWithValue("@pages", 0);
+        foreach (Func<DataSet> theQuery in new Func<DataSet>[] { () => objDB.GetDataSet("select * from commits"), () => objDB.GetDataSetUsingCmdObj(objCmd) })
+        {
+            DataSet myDataSet = theQuery();
+            DataTable theTable = myDataSet.Tables[0];
+            theTable.Rows[0]["title"] += "!";
+            theTable.Rows[1].Delete();
+            theTable.Rows.Add(null, "added", 40);
+            objDB.CommitDataSet(myDataSet);
+        }
+        DataSet theResult = objDB.GetDataSet("select title from commits order by id");
+        Assert.Equal("doc1!! added added", string.Join(" ", theResult.Tables[0].AsEnumerable().Select(r => r[0])));
     }
 }
