@@ -124,8 +124,8 @@ namespace Utilities
         {
                 DataTable theTable;
                 DataRow theRecord;
-                theTable = ds.Tables[0];
-                // Throws if theRow is outside 0 to Count - 1 of the last query's first table.
+                theTable = theDataSet.Tables[0];
+                // Throws if theRow is outside 0 to Count - 1 of theDataSet's first table.
                 theRecord = theTable.Rows[theRow];
 
                 return theRecord;

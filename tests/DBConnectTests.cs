@@ -60,9 +60,10 @@ public class DBConnectTests
     {
         DBConnect objDB = NewTable("reads");
         DataSet first = objDB.GetDataSet("select * from reads order by id");
+        objDB.GetDataSet("select * from reads order by id desc");
         Assert.Equal("doc1", objDB.GetRow(first, 0)["title"]);
         Assert.Equal(2, objDB.GetRows("pages >= 20").Length);
-        Assert.Equal(30L, objDB.GetField("pages", 2));
+        Assert.Equal(10L, objDB.GetField("pages", 2));
     }
 
     [Fact]
