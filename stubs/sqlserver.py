@@ -74,7 +74,7 @@ def serve(conn):
     with conn:
         try:
             while True:
-                typ, data, last = None, b"", 0
+                data, last = b"", 0
                 while not last:
                     typ, last, size = struct.unpack(">BBH", readn(conn, 8)[:4])
                     last &= 1
