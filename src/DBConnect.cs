@@ -157,9 +157,8 @@ namespace Utilities
         public void  CommitDataSet(DataSet theDataSet)
         {
             
-            SqlDataAdapter da = objDataAdapter;
-            new SqlCommandBuilder(da);
-            da.Update(theDataSet);
+            new SqlCommandBuilder(objDataAdapter);
+            objDataAdapter.Update(theDataSet);
 
         }
 
